@@ -134,8 +134,9 @@ namespace GenArt002
         {
             using (FileStream inputFileStream = new FileStream(InputFileName, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
-                // Only JPEG input can be decoded here, and only the first frame is used.
-                BitmapSource inputImage = new JpegBitmapDecoder(inputFileStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default).Frames[0];
+                // Only JPEG input can be decoded here, and only the first frame is used. It is
+                // converted to 24-bit BGR, so grayscale and CMYK input read the same way as colour.
+                BitmapSource inputImage = new FormatConvertedBitmap(new JpegBitmapDecoder(inputFileStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default).Frames[0], PixelFormats.Bgr24, null, 0);
                 Width = inputImage.PixelWidth; Height = inputImage.PixelHeight;
                 // Bytes per pixel are rounded up, so 24 bits gives 3 bytes per pixel and a row of
                 // 100 pixels is 300 bytes.
